@@ -2177,14 +2177,14 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         }
 
         /// <summary>
-        /// Builds the path of relTo relative to absPath by splitting both at backslashes and
-        /// comparing parts case-sensitively; for example absPath "C:\Proj\App" and relTo
-        /// "C:\Proj\Other\Docs" give "..\Other\Docs".
+        /// Builds the path of relTo relative to absPath by splitting both at backslashes (or the
+        /// slashes that directory listings join with on Mono) and comparing parts case-sensitively;
+        /// for example absPath "C:\Proj\App" and relTo "C:\Proj\Other\Docs" give "..\Other\Docs".
         /// </summary>
         public static string RelativePath(string absPath, string relTo)
         {
-            string[] absParts = absPath.Split('\\');
-            string[] relParts = relTo.Split('\\');
+            string[] absParts = absPath.Split('\\', '/');
+            string[] relParts = relTo.Split('\\', '/');
             // Only the shorter number of parts can be compared, which keeps both indexes in range.
             int len = absParts.Length < relParts.Length ? absParts.Length : relParts.Length;
             int lastCommonRoot = -1;

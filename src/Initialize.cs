@@ -2,6 +2,7 @@ using ProjectApplicationClrInitializer;
 using System;
 using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.ProjectApplicationWizard;
+using torneTec.ProjectApplicationWizard.WizardTopologyHandling;
 
 
 
@@ -148,6 +149,18 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             // Other functions.
             ProjectApplicationAdapter.downloadToHWDel =
                 CoreAdapter.DownloadAppToHw;
+#endregion
+
+#region WizardFunctions
+
+            // The wizard pages and the Add/Replace dialogs call back into the core through these.
+            WizardTopologyHandlingAccess.ImportDeviceFromXlsFctor =
+                CoreAdapter.ImportDeviceXls1;
+            WizardTopologyHandlingAccess.ImportMcdFctor = CoreAdapter.ImportMcd;
+            WizardTopologyHandlingAccess.AnalyzeModelFctor =
+                CoreAdapter.AnalyzeModel;
+            WizardTopologyHandlingAccess.ModelFileInfoFctor =
+                CoreAdapter.CheckModelFileInfo;
 #endregion
         }
 
