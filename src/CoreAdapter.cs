@@ -291,11 +291,11 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                     Application.MetaInfoAspect.AttachAssociatedResourceData(x, "RelativePath", "WindowConfiguration.xml");
                     Application.MetaInfoAspect.AttachAssociatedResourceData(x, "UserRelevant", "False");
                 }
-                // FileInfo reports IsReadOnly as false when the file does not exist yet, so a
-                // freshly created application is saved straight away unless a read-only file
-                // already sits at that path.
+                // FileInfo reports IsReadOnly as true when the file does not exist yet, so the
+                // check is skipped for a missing file: a freshly created application is saved
+                // straight away unless a read-only file already sits at that path.
                 var info = new FileInfo(Path);
-                if (!info.IsReadOnly)
+                if (!info.Exists || !info.IsReadOnly)
                 {
                     // Saving only reads the data model, so a read transaction is enough here.
                     using (TransactionHelper.CreateReadTransaction(Application))
