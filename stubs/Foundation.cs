@@ -125,7 +125,7 @@ namespace torneTec.Common.Foundation.GUIDataStructures
         /// A dialog made of one page: CreatePage builds the page for the dialog form, Apply runs
         /// when the user presses OK.
         /// </summary>
-        public class SimpleDialogSpecification : DialogSpecification
+        public class SimpleDialogSpecification
         {
             public SimpleDialogSpecification(Functor<Form, Control> createPage,
                 Functor<Form, EventArgs, ProblemDesc> apply)
