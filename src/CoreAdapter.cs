@@ -44,6 +44,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         private static Dictionary<object, object> bRFDict = new Dictionary<object, object>();
 
         private static object associatedResources = null;
+        private static Action<Access, TransactionAspect.TransactionEndEventArgs> accessChangedHandler;
         #endregion
 
         #region Properties
@@ -213,9 +214,9 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 {
                     key = metaInfoAspect.GetAttachedAssociatedResourceData(x, "RelativePath");
                     value = metaInfoAspect.GetAttachedAssociatedResourceData(x, "UserRelevant");
-                    // Dictionary.Add throws ArgumentException when two resources share the same
-                    // relative path.
-                    bRFDict.Add(key, value);
+                    // Resources sharing a relative path, such as a folder added twice, give one
+                    // entry.
+                    bRFDict[key] = value;
                 }
             }
             ce.BuildResultFiles = bRFDict;
@@ -337,7 +338,8 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             // CreateControl forces the window handle into existence; without a handle
             // InvokeRequired and BeginInvoke cannot marshal calls to this thread.
             ctrl.CreateControl();
-            Application.TransactionAspect.Changed += (acc, eA) =>
+            // Kept so that CloseApplication can detach this handler.
+            Application.TransactionAspect.Changed += accessChangedHandler = (acc, eA) =>
             {
                 // Transaction events raised on another thread are queued onto the control's thread
                 // without waiting; events on the same thread run the handler directly.
@@ -401,7 +403,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             RelModels.Changed -= TopologyEventHandler;
             RelHardwareSystems.Changed -= TopologyEventHandler;
             RelCableHarness.Changed -= TopologyEventHandler;
-            Application.TransactionAspect.Changed -= AccessEventHandler;
+            Application.TransactionAspect.Changed -= accessChangedHandler;
 
             // After Release the static Application is set to null; every other member reads
             // Application without a null check, so LoadApplication must run again before they are
@@ -778,6 +780,8 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 if ((myStream = openFileDialog1.OpenFile()) != null)
                 {
                     Access acc = Application.MetaInfoAspect.GetRelatedAccess("DataModel");
+                    // Disposing the stream closes it also when the import throws.
+                    using (myStream)
                     using (TransactionHelper.CreateWriteTransaction(acc, "import_application_data"))
                     {
                         r = ApplicationData.Import(acc, myStream);
@@ -817,6 +821,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 {
                     // This import writes into Application itself, unlike the .dtfx import, which
                     // uses the related "DataModel" access.
+                    using (myStream)
                     using (TransactionHelper.CreateWriteTransaction(Application, "import_application_data"))
                     {
                         r = ImportExport.ImportDeviceTopologyXls(Application, openFileDialog1.FileName);
@@ -1176,7 +1181,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 }
                 finally
                 {
-                    mH.PopContext("AnalyzeModelTopology");
+                    mH.PopContext("AnalyzeModelTopology1");
                 }
             }
             return ret;
@@ -1279,7 +1284,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                                         }
                                         finally
                                         {
-                                            mH.PopContext("AnalyzeModelTopology");
+                                            mH.PopContext("AnalyzeModelTopology2");
                                         }
                                     }
                                 }
@@ -1658,18 +1663,21 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                             Functor<IObjectBase, IDisposable> getPlatformLock =
                                 AccessPlatformSynchronisation.GetPlatformHandleFunctor(psyncinst);
                             // The download needs a platform handle obtained through the platform
-                            // synchronizer rather than the platform object itself.
-                            IDisposable platformlock = getPlatformLock(platform);
-                            ulong downloadTime = 0;
-                            // Progress events are ignored and the measured download time is not
-                            // used.
-                            Action<RealTimeApplication.DownloadProgressEventArgs> actProgressChanged
-                                = ea => { };
-                            IResult r = RealTimeApplication.Download(platformlock, absPathToExecApp,
-                                                                     actProgressChanged, out downloadTime);
-                            if (!r.Succeeded)
+                            // synchronizer rather than the platform object itself; it holds the
+                            // platform's lock until it is disposed.
+                            using (IDisposable platformlock = getPlatformLock(platform))
                             {
-                                mH.Info("HardwareDownloadFailed", new Pair<string, Object>("file", absPathToExecApp));
+                                ulong downloadTime = 0;
+                                // Progress events are ignored and the measured download time is not
+                                // used.
+                                Action<RealTimeApplication.DownloadProgressEventArgs> actProgressChanged
+                                    = ea => { };
+                                IResult r = RealTimeApplication.Download(platformlock, absPathToExecApp,
+                                                                         actProgressChanged, out downloadTime);
+                                if (!r.Succeeded)
+                                {
+                                    mH.Info("HardwareDownloadFailed", new Pair<string, Object>("file", absPathToExecApp));
+                                }
                             }
                         }
                     }

@@ -1,7 +1,8 @@
 // Stand-in for the host program's platform manager and the real-time hardware it reaches. The
 // platforms come from a settings file named by PROJECTAPP_PLATFORMS (one platform a line: system
 // name, board name, IP address, MAC address); a download copies the file into a folder named
-// after the platform beside that settings file. No hardware and no network is used.
+// after the platform beside that settings file, while a lock file there holds the platform. No
+// hardware and no network is used.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -86,17 +87,29 @@ namespace TorneTec.ConfigurationDesk.Operations
         }
     }
 
+    /// <summary>
+    /// Holds the platform's lock until it is disposed; a locked platform cannot be locked again.
+    /// </summary>
     public class PlatformHandle : IDisposable
     {
         public PlatformHandle(string folder)
         {
             Folder = folder;
+            Directory.CreateDirectory(folder);
+            // CreateNew throws IOException while the lock file of another handle is there.
+            File.Open(LockFile, FileMode.CreateNew).Close();
         }
 
         public string Folder { get; private set; }
 
+        private string LockFile
+        {
+            get { return Path.Combine(Folder, "platform.lock"); }
+        }
+
         public void Dispose()
         {
+            File.Delete(LockFile);
         }
     }
 

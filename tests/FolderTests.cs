@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -36,6 +37,18 @@ namespace ProjectApplication.Tests
             Assert.Contains(@"Docs\Specs (UserRelevant )", Host.Output(() => ProjectApplicationAdapter.removeDeviceDel()));
             ProjectApplicationAdapter.saveCoreApplDel();
             Assert.Contains(@"RelativePath=""Docs\Specs""", File.ReadAllText(folder + @"\Application.cfgx"));
+        }
+
+        [Fact]
+        public void AFolderAddedTwiceIsStillShownAfterTheNextChange()
+        {
+            string folder = Host.LoadNewApplication();
+            Directory.CreateDirectory(folder + @"\Docs");
+            Action<Form> addDocs = form => { Host.SetText(form, "Folder", "Docs"); Host.Press(form, "OK"); };
+            Host.Answer(() => ProjectApplicationAdapter.addFolder(), addDocs, form => Host.Press(form, "OK"));
+            Host.Answer(() => ProjectApplicationAdapter.addFolder(), addDocs, form => Host.Press(form, "OK"), form => Host.Press(form, "OK"));
+
+            Assert.Contains("Docs (UserRelevant )", Host.Output(() => ProjectApplicationAdapter.removeDeviceDel()));
         }
 
         [Fact]

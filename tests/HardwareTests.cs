@@ -42,9 +42,11 @@ namespace ProjectApplication.Tests
             Host.Write(folder + @"\Build\app.rta", "rta");
 
             ProjectApplicationAdapter.downloadToHWDel(@"Build\app.rta", "127.0.0.2");
+            Host.Write(folder + @"\Build\app.rta", "rta 2");
+            ProjectApplicationAdapter.downloadToHWDel(@"Build\app.rta", "127.0.0.2");
             string output = Host.Output(() => ProjectApplicationAdapter.downloadToHWDel(@"Build\gone.rta", "127.0.0.2"));
 
-            Assert.True(File.Exists(platforms + @"\Sys2\app.rta"));
+            Assert.Equal("rta 2", File.ReadAllText(platforms + @"\Sys2\app.rta"));
             Assert.False(Directory.Exists(platforms + @"\Sys1"));
             Assert.Contains("HardwareDownloadFailed file=" + folder + @"\Build\gone.rta", output);
         }
