@@ -843,7 +843,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         /// Same worksheet import without a dialog, for callers that already have the file path;
         /// exceptions from the import are not caught here.
         /// </summary>
-        public static IResult ImportDeviceXls1(string path)
+        public static IResult ImportDeviceFromXls(string path)
         {
             using (TransactionHelper.CreateWriteTransaction(Application, "import_application_data"))
             {
@@ -994,8 +994,8 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                             }
 
                         }
-                        // The worksheet import goes through the wizard's import functor rather
-                        // than ImportDeviceXls1.
+                        // The worksheet import goes through the wizard's import functor, which
+                        // Initialize binds to ImportDeviceFromXls.
                         IResult r5 =
                             torneTec.ProjectApplicationWizard.WizardTopologyHandling.WizardTopologyHandlingAccess.
                             ImportDeviceFromXlsFctor(device.XlsFilePath);
@@ -1615,7 +1615,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         /// Returns the platforms known to the platform manager, or null after reporting a message
         /// when the lookup fails.
         /// </summary>
-        public static IEnumerable<IObjectBase> GetConnectedPlatforms1()
+        public static IEnumerable<IObjectBase> GetConnectedPlatformObjects()
         {
             try
             {
@@ -1928,7 +1928,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             return false;
         }
 
-        public static bool CalculateHarness1()
+        public static bool TryCalculateHarness()
         {
             return CalculateHarness().Succeeded;
         }

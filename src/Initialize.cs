@@ -96,10 +96,10 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 CoreAdapter.ReplaceHarness;
             ProjectApplicationAdapter.removeHarnessDel =
                 CoreAdapter.RemoveHarness;
-            // The harness calculation slot is bound to CalculateHarness1, not to a member named
-            // CalculateHarness.
+            // The slot expects a bool, so it is bound to TryCalculateHarness, which wraps the
+            // IResult of CalculateHarness.
             ProjectApplicationAdapter.calculateHarnessDel =
-                CoreAdapter.CalculateHarness1;
+                CoreAdapter.TryCalculateHarness;
 
             // Custom tables fcts.
             ProjectApplicationAdapter.showAtmConfDel =
@@ -125,9 +125,8 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             // Platform relevant fcts.
             ProjectApplicationAdapter.getConnectedPlatformsDel =
                 CoreAdapter.GetConnectedPlatforms;
-            // Platform relevant fcts.
             ProjectApplicationAdapter.getConnectedPlatformsDel1 =
-                CoreAdapter.GetConnectedPlatforms1;
+                CoreAdapter.GetConnectedPlatformObjects;
             ProjectApplicationAdapter.getPlatformAccess =
                 CoreAdapter.GetPlatformAccess;
             ProjectApplicationAdapter.checkCtxtMenuInfo =
@@ -155,7 +154,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
 
             // The wizard pages and the Add/Replace dialogs call back into the core through these.
             WizardTopologyHandlingAccess.ImportDeviceFromXlsFctor =
-                CoreAdapter.ImportDeviceXls1;
+                CoreAdapter.ImportDeviceFromXls;
             WizardTopologyHandlingAccess.ImportMcdFctor = CoreAdapter.ImportMcd;
             WizardTopologyHandlingAccess.AnalyzeModelFctor =
                 CoreAdapter.AnalyzeModel;
