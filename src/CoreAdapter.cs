@@ -141,10 +141,10 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             using (TransactionHelper.CreateReadTransactionSafe(Application))
             {
                 e.appDisplayName = Application.MetaInfoAspect.Name;
-                e.EmptyDeviceTopology = RelDeviceBlocks.TopNodes.Any() ? false : true;
-                e.EmptyModelTopology = RelModels.TopNodes.Any() ? false : true;
-                e.EmptyHardwareTopology = RelHardwareSystems.TopNodes.Any() ? false : true;
-                e.EmptyCableHarnessTopology = RelCableHarness.TopNodes.Any() ? false : true;
+                e.EmptyDeviceTopology = !RelDeviceBlocks.TopNodes.Any();
+                e.EmptyModelTopology = !RelModels.TopNodes.Any();
+                e.EmptyHardwareTopology = !RelHardwareSystems.TopNodes.Any();
+                e.EmptyCableHarnessTopology = !RelCableHarness.TopNodes.Any();
                 // The shared bRFDict instance is handed over, not a copy, so later Clear and Add
                 // calls on it change what the receiver sees.
                 e.BuildResultFiles = bRFDict;
@@ -167,10 +167,10 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             using (TransactionHelper.CreateReadTransactionSafe(Application))
             {
                 e.appDisplayName = Application.MetaInfoAspect.Name;
-                e.EmptyDeviceTopology = RelDeviceBlocks.TopNodes.Any() ? false : true;
-                e.EmptyModelTopology = RelModels.TopNodes.Any() ? false : true;
-                e.EmptyHardwareTopology = RelHardwareSystems.TopNodes.Any() ? false : true;
-                e.EmptyCableHarnessTopology = RelCableHarness.TopNodes.Any() ? false : true;
+                e.EmptyDeviceTopology = !RelDeviceBlocks.TopNodes.Any();
+                e.EmptyModelTopology = !RelModels.TopNodes.Any();
+                e.EmptyHardwareTopology = !RelHardwareSystems.TopNodes.Any();
+                e.EmptyCableHarnessTopology = !RelCableHarness.TopNodes.Any();
                 e.BuildResultFiles = bRFDict;
                 e.simulinkModelPaths = Model.GetExternalSourceUrlsFromModels(Application);
                 e.access = Application;
@@ -361,10 +361,10 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 using (TransactionHelper.CreateReadTransaction(Application))
                 {
                     e.appDisplayName = Application.MetaInfoAspect.Name;
-                    e.EmptyDeviceTopology = RelDeviceBlocks.TopNodes.Any() ? false : true;
-                    e.EmptyModelTopology = RelModels.TopNodes.Any() ? false : true;
-                    e.EmptyHardwareTopology = RelHardwareSystems.TopNodes.Any() ? false : true;
-                    e.EmptyCableHarnessTopology = RelCableHarness.TopNodes.Any() ? false : true;
+                    e.EmptyDeviceTopology = !RelDeviceBlocks.TopNodes.Any();
+                    e.EmptyModelTopology = !RelModels.TopNodes.Any();
+                    e.EmptyHardwareTopology = !RelHardwareSystems.TopNodes.Any();
+                    e.EmptyCableHarnessTopology = !RelCableHarness.TopNodes.Any();
                     e.simulinkModelPaths = Model.GetExternalSourceUrlsFromModels(Application);
                     e.access = Application;
                 }
@@ -461,10 +461,10 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                     using (TransactionHelper.CreateReadTransaction(Application))
                     {
                         e.appDisplayName = Application.MetaInfoAspect.Name;
-                        e.EmptyDeviceTopology = RelDeviceBlocks.TopNodes.Any() ? false : true;
-                        e.EmptyModelTopology = RelModels.TopNodes.Any() ? false : true;
-                        e.EmptyHardwareTopology = RelHardwareSystems.TopNodes.Any() ? false : true;
-                        e.EmptyCableHarnessTopology = RelCableHarness.TopNodes.Any() ? false : true;
+                        e.EmptyDeviceTopology = !RelDeviceBlocks.TopNodes.Any();
+                        e.EmptyModelTopology = !RelModels.TopNodes.Any();
+                        e.EmptyHardwareTopology = !RelHardwareSystems.TopNodes.Any();
+                        e.EmptyCableHarnessTopology = !RelCableHarness.TopNodes.Any();
                         e.simulinkModelPaths = Model.GetExternalSourceUrlsFromModels(Application);
                         e.access = Application;
                     }
@@ -584,10 +584,10 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 using (TransactionHelper.CreateReadTransaction(Application))
                 {
                     e.appDisplayName = Application.MetaInfoAspect.Name;
-                    e.EmptyDeviceTopology = RelDeviceBlocks.TopNodes.Any() ? false : true;
-                    e.EmptyModelTopology = RelModels.TopNodes.Any() ? false : true;
-                    e.EmptyHardwareTopology = RelHardwareSystems.TopNodes.Any() ? false : true;
-                    e.EmptyCableHarnessTopology = RelCableHarness.TopNodes.Any() ? false : true;
+                    e.EmptyDeviceTopology = !RelDeviceBlocks.TopNodes.Any();
+                    e.EmptyModelTopology = !RelModels.TopNodes.Any();
+                    e.EmptyHardwareTopology = !RelHardwareSystems.TopNodes.Any();
+                    e.EmptyCableHarnessTopology = !RelCableHarness.TopNodes.Any();
                     e.simulinkModelPaths = Model.GetExternalSourceUrlsFromModels(Application);
                     e.access = Application;
                 }
@@ -622,10 +622,10 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 using (TransactionHelper.CreateReadTransaction(Application))
                 {
                     e.appDisplayName = Application.MetaInfoAspect.Name;
-                    e.EmptyDeviceTopology = RelDeviceBlocks.TopNodes.Any() ? false : true;
-                    e.EmptyModelTopology = RelModels.TopNodes.Any() ? false : true;
-                    e.EmptyHardwareTopology = RelHardwareSystems.TopNodes.Any() ? false : true;
-                    e.EmptyCableHarnessTopology = RelCableHarness.TopNodes.Any() ? false : true;
+                    e.EmptyDeviceTopology = !RelDeviceBlocks.TopNodes.Any();
+                    e.EmptyModelTopology = !RelModels.TopNodes.Any();
+                    e.EmptyHardwareTopology = !RelHardwareSystems.TopNodes.Any();
+                    e.EmptyCableHarnessTopology = !RelCableHarness.TopNodes.Any();
                     e.simulinkModelPaths = Model.GetExternalSourceUrlsFromModels(Application);
                     e.access = Application;
                 }
@@ -660,10 +660,10 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 using (TransactionHelper.CreateReadTransaction(Application))
                 {
                     e.appDisplayName = Application.MetaInfoAspect.Name;
-                    e.EmptyDeviceTopology = RelDeviceBlocks.TopNodes.Any() ? false : true;
-                    e.EmptyModelTopology = RelModels.TopNodes.Any() ? false : true;
-                    e.EmptyHardwareTopology = RelHardwareSystems.TopNodes.Any() ? false : true;
-                    e.EmptyCableHarnessTopology = RelCableHarness.TopNodes.Any() ? false : true;
+                    e.EmptyDeviceTopology = !RelDeviceBlocks.TopNodes.Any();
+                    e.EmptyModelTopology = !RelModels.TopNodes.Any();
+                    e.EmptyHardwareTopology = !RelHardwareSystems.TopNodes.Any();
+                    e.EmptyCableHarnessTopology = !RelCableHarness.TopNodes.Any();
                     e.simulinkModelPaths = Model.GetExternalSourceUrlsFromModels(Application);
                     e.access = Application;
                 }
