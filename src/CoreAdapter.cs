@@ -177,7 +177,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             }
             // Only transactions that touched the meta information can have changed the associated
             // resources.
-            if ((eA.MetaInfoAspect != null))
+            if (eA.MetaInfoAspect != null)
             {
                 // This refills bRFDict before CoreTopologyChanged is called, so the GUI receives
                 // the updated dictionary through e.
@@ -192,9 +192,8 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         /// that path with the UserRelevant value; does nothing unless the associated resources
         /// changed.
         /// </summary>
-        public static void AssociatedResourcesEventHandler(Access acc, MetaInfoAspect.EventArgs eA, ProjectApplicationClrInitializer.CoreConfigurationChangedEventArgs a)
+        public static void AssociatedResourcesEventHandler(Access acc, MetaInfoAspect.EventArgs eA, ProjectApplicationClrInitializer.CoreConfigurationChangedEventArgs e)
         {
-            ProjectApplicationClrInitializer.CoreConfigurationChangedEventArgs ce = new ProjectApplicationClrInitializer.CoreConfigurationChangedEventArgs();
             // Returning early leaves bRFDict with its previous contents.
             if (!eA.AssociatedResourcesChanged)
             {
@@ -219,7 +218,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                     bRFDict[key] = value;
                 }
             }
-            ce.BuildResultFiles = bRFDict;
+            e.BuildResultFiles = bRFDict;
         }
 
 
@@ -1348,7 +1347,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             bool enableVECU = (bool)torneTec.Common.Foundation.BasicDataStructureInterfaces.ProductEnvironment.GetGenericInformation("EnableVECU");
             torneTec.ProjectApplicationWizard.WizardContent.ModelCtrl model =
                 new torneTec.ProjectApplicationWizard.WizardContent.ModelCtrl(
-                    (bool)torneTec.Common.Foundation.BasicDataStructureInterfaces.ProductEnvironment.GetGenericInformation("EnableVECU"),
+                    enableVECU,
                     torneTec.ProjectApplicationWizard.WizardTopologyHandling.WizardTopologyHandlingAccess.ModelFileInfoFctor("MdlFileInfo"));
             IMessageHandling mH = MessageHandlingFactory.GetMessageHandlingInstance("Application Manager");
             DialogSpecification.SimpleDialogSpecification dialogSpec = new DialogSpecification.SimpleDialogSpecification(
