@@ -204,15 +204,15 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             bRFDict.Clear();
             MetaInfoAspect metaInfoAspect = acc.MetaInfoAspect;
             string key, value;
-            foreach (var x in metaInfoAspect.AssociatedResources)
+            foreach (var resource in metaInfoAspect.AssociatedResources)
             {
                 // Unlike UpdateAssociatedResources, this includes custom folders and any other
                 // resource with a RelativePath, not only build results, vECU files and window
                 // configuration.
-                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "RelativePath"))
+                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "RelativePath"))
                 {
-                    key = metaInfoAspect.GetAttachedAssociatedResourceData(x, "RelativePath");
-                    value = metaInfoAspect.GetAttachedAssociatedResourceData(x, "UserRelevant");
+                    key = metaInfoAspect.GetAttachedAssociatedResourceData(resource, "RelativePath");
+                    value = metaInfoAspect.GetAttachedAssociatedResourceData(resource, "UserRelevant");
                     // Resources sharing a relative path, such as a folder added twice, give one
                     // entry.
                     bRFDict[key] = value;
@@ -231,16 +231,16 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
             bRFDict.Clear();
             MetaInfoAspect metaInfoAspect = Application.MetaInfoAspect;
             string key, value;
-            foreach (var x in metaInfoAspect.AssociatedResources)
+            foreach (var resource in metaInfoAspect.AssociatedResources)
             {
                 // Custom folders carry none of these keys, so they never appear in bRFDict from
                 // this method.
-                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "BuildResult")
-                    || metaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "VEcuFiles")
-                    || metaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "WindowConfiguration"))
+                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "BuildResult")
+                    || metaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "VEcuFiles")
+                    || metaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "WindowConfiguration"))
                 {
-                    key = metaInfoAspect.GetAttachedAssociatedResourceData(x, "RelativePath");
-                    value = metaInfoAspect.GetAttachedAssociatedResourceData(x, "UserRelevant");
+                    key = metaInfoAspect.GetAttachedAssociatedResourceData(resource, "RelativePath");
+                    value = metaInfoAspect.GetAttachedAssociatedResourceData(resource, "UserRelevant");
                     // Dictionary.Add throws ArgumentException when two matching resources share
                     // the same relative path; a resource without RelativePath contributes whatever
                     // value the lookup returns for a missing key.
@@ -277,19 +277,19 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                 bool winConfig = false;
                 // Scans every associated resource so that a WindowConfiguration entry is added at
                 // most once, even if the new application already carries one.
-                foreach (var x in Application.MetaInfoAspect.AssociatedResources)
+                foreach (var resource in Application.MetaInfoAspect.AssociatedResources)
                 {
-                    winConfig |= Application.MetaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "WindowConfiguration");
+                    winConfig |= Application.MetaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "WindowConfiguration");
                 }
                 if (!winConfig)
                 {
                     // The new resource is marked WindowConfiguration, so UpdateAssociatedResources
                     // later picks it up and reports WindowConfiguration.xml with UserRelevant
                     // "False".
-                    var x = Application.MetaInfoAspect.AddAssociatedResource();
-                    Application.MetaInfoAspect.AttachAssociatedResourceData(x, "WindowConfiguration", "True");
-                    Application.MetaInfoAspect.AttachAssociatedResourceData(x, "RelativePath", "WindowConfiguration.xml");
-                    Application.MetaInfoAspect.AttachAssociatedResourceData(x, "UserRelevant", "False");
+                    var resource = Application.MetaInfoAspect.AddAssociatedResource();
+                    Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "WindowConfiguration", "True");
+                    Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "RelativePath", "WindowConfiguration.xml");
+                    Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "UserRelevant", "False");
                 }
                 // FileInfo reports IsReadOnly as true when the file does not exist yet, so the
                 // check is skipped for a missing file: a freshly created application is saved
@@ -445,12 +445,12 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
                     // Stored relative to the base directory; for example base "C:\Proj\App" and
                     // selection "C:\Proj\App\Docs\Specs" give "Docs\Specs".
                     string relPath = RelativePath(Application.MetaInfoAspect.BaseDirectory, diag.SelectedFolder);
-                    var x = Application.MetaInfoAspect.AddAssociatedResource();
-                    Application.MetaInfoAspect.AttachAssociatedResourceData(x, "CustomFolder", "True");
-                    Application.MetaInfoAspect.AttachAssociatedResourceData(x, "RelativePath", relPath);
-                    Application.MetaInfoAspect.AttachAssociatedResourceData(x, "IsFolder", "True");
-                    Application.MetaInfoAspect.AttachAssociatedResourceData(x, "IsRecursive", "False");
-                    Application.MetaInfoAspect.AttachAssociatedResourceData(x, "FileFilter", "");
+                    var resource = Application.MetaInfoAspect.AddAssociatedResource();
+                    Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "CustomFolder", "True");
+                    Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "RelativePath", relPath);
+                    Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "IsFolder", "True");
+                    Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "IsRecursive", "False");
+                    Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "FileFilter", "");
                     // ConfigureFolder finds the resource just added by the same relative path, so
                     // the attach calls above must come first.
                     ConfigureFolder(relPath);
@@ -484,20 +484,20 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         {
             try
             {
-                foreach (var x in Directory.GetDirectories(folderPath))
+                foreach (var subFolder in Directory.GetDirectories(folderPath))
                 {
-                    string relPath = RelativePath(Application.MetaInfoAspect.BaseDirectory, x);
+                    string relPath = RelativePath(Application.MetaInfoAspect.BaseDirectory, subFolder);
                     // An existing entry for the same relative path is updated instead of
                     // duplicated, so repeated refreshes do not grow the resource list.
                     object ar = GetCustomFolderFromAssociatedResource(relPath);
                     if (ar == null)
                     {
-                        var y = Application.MetaInfoAspect.AddAssociatedResource();
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(y, "CustomFolder", "True");
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(y, "RelativePath", relPath);
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(y, "IsFolder", "True");
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(y, "IsRecursive", "True");
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(y, "FileFilter", fileFilter);
+                        var resource = Application.MetaInfoAspect.AddAssociatedResource();
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "CustomFolder", "True");
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "RelativePath", relPath);
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "IsFolder", "True");
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "IsRecursive", "True");
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "FileFilter", fileFilter);
                     }
                     else
                     {
@@ -510,7 +510,7 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
 
                     // Recursion happens after the current directory is registered, so parents
                     // always appear before their children.
-                    RecursiveAddFolders(x, fileFilter);
+                    RecursiveAddFolders(subFolder, fileFilter);
                 }
             }
             catch (Exception)
@@ -524,13 +524,13 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         private static object GetCustomFolderFromAssociatedResource(string relPath)
         {
             MetaInfoAspect metaInfoAspect = Application.MetaInfoAspect;
-            foreach (var x in metaInfoAspect.AssociatedResources)
+            foreach (var resource in metaInfoAspect.AssociatedResources)
             {
-                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "CustomFolder") &&
-                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(x, "RelativePath"), relPath, true) == 0 &&
-                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(x, "IsFolder"), "True", true) == 0)
+                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "CustomFolder") &&
+                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(resource, "RelativePath"), relPath, true) == 0 &&
+                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(resource, "IsFolder"), "True", true) == 0)
                 {
-                    return x;
+                    return resource;
                 }
             }
             return null;
@@ -544,29 +544,29 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         public static void ConfigureFolder(string folderPath)
         {
             MetaInfoAspect metaInfoAspect = Application.MetaInfoAspect;
-            foreach (var x in metaInfoAspect.AssociatedResources)
+            foreach (var resource in metaInfoAspect.AssociatedResources)
             {
-                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "CustomFolder") &&
-                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(x, "RelativePath"), folderPath, true) == 0 &&
-                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(x, "IsFolder"), "True", true) == 0)
+                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "CustomFolder") &&
+                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(resource, "RelativePath"), folderPath, true) == 0 &&
+                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(resource, "IsFolder"), "True", true) == 0)
                 {
                     // Boolean.Parse accepts only "True" or "False" ignoring case and surrounding
                     // whitespace; any other IsRecursive value throws FormatException here.
                     torneTec.ConfigurationDesk.ProjectApplication.AddFolder.ConfigureFolderDialog diag =
-                        new torneTec.ConfigurationDesk.ProjectApplication.AddFolder.ConfigureFolderDialog(Application.MetaInfoAspect.BaseDirectory, folderPath, metaInfoAspect.GetAttachedAssociatedResourceData(x, "FileFilter"), Boolean.Parse(metaInfoAspect.GetAttachedAssociatedResourceData(x, "IsRecursive")));
+                        new torneTec.ConfigurationDesk.ProjectApplication.AddFolder.ConfigureFolderDialog(Application.MetaInfoAspect.BaseDirectory, folderPath, metaInfoAspect.GetAttachedAssociatedResourceData(resource, "FileFilter"), Boolean.Parse(metaInfoAspect.GetAttachedAssociatedResourceData(resource, "IsRecursive")));
                     diag.SetShowHelpFunctor(torneTec.ProjectApplicationWizard.WizardTopologyHandling.WizardTopologyHandlingAccess.ShowHelpFunctor);
                     if (diag.ShowDialog() == DialogResult.OK)
                     {
                         // The user may pick a different folder, so the entry is rewritten with the
                         // new relative path rather than keeping folderPath.
                         string relPath = RelativePath(Application.MetaInfoAspect.BaseDirectory, diag.SelectedFolderPath);
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(x, "CustomFolder", "True");
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(x, "RelativePath", relPath);
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(x, "IsFolder", "True");
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "CustomFolder", "True");
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "RelativePath", relPath);
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "IsFolder", "True");
                         // bool.ToString yields "True" or "False", which the case-insensitive
                         // comparisons elsewhere accept.
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(x, "IsRecursive", diag.ShowSubFolder.ToString());
-                        Application.MetaInfoAspect.AttachAssociatedResourceData(x, "FileFilter", diag.FileFilter);
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "IsRecursive", diag.ShowSubFolder.ToString());
+                        Application.MetaInfoAspect.AttachAssociatedResourceData(resource, "FileFilter", diag.FileFilter);
                         // With subfolders shown, every subdirectory is registered as well; the
                         // entry itself keeps the folder filter chosen in the dialog.
                         if (diag.ShowSubFolder)
@@ -603,16 +603,16 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         public static void RemoveFolder(string folderPath)
         {
             MetaInfoAspect metaInfoAspect = Application.MetaInfoAspect;
-            foreach (var x in metaInfoAspect.AssociatedResources)
+            foreach (var resource in metaInfoAspect.AssociatedResources)
             {
                 // The first condition needs the CustomFolder key and compares ignoring case; the
                 // IsPartOfPath alternative compares case-sensitively and applies to any resource,
                 // for example "Docs" also removes "Docs\Specs".
-                if ((metaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "CustomFolder") &&
-                    (String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(x, "RelativePath"), folderPath, true) == 0)) ||
-                    IsPartOfPath(folderPath, metaInfoAspect.GetAttachedAssociatedResourceData(x, "RelativePath")))
+                if ((metaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "CustomFolder") &&
+                    (String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(resource, "RelativePath"), folderPath, true) == 0)) ||
+                    IsPartOfPath(folderPath, metaInfoAspect.GetAttachedAssociatedResourceData(resource, "RelativePath")))
                 {
-                    metaInfoAspect.RemoveAssociatedResource(x);
+                    metaInfoAspect.RemoveAssociatedResource(resource);
                 }
             }
             //force refresh of custom folders in context / treeview
@@ -641,15 +641,15 @@ namespace torneTec.ConfigurationDesk.ProjectApplication
         public static void RefreshCustomFolders()
         {
             MetaInfoAspect metaInfoAspect = Application.MetaInfoAspect;
-            foreach (var x in metaInfoAspect.AssociatedResources)
+            foreach (var resource in metaInfoAspect.AssociatedResources)
             {
-                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(x, "CustomFolder") &&
-                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(x, "IsRecursive"), "True", true) == 0)
+                if (metaInfoAspect.HasAttachedAssociatedResourceDataKey(resource, "CustomFolder") &&
+                    String.Compare(metaInfoAspect.GetAttachedAssociatedResourceData(resource, "IsRecursive"), "True", true) == 0)
                 {
                     // The absolute path is rebuilt from the base directory and the stored relative
                     // path with a backslash in between.
-                    string path = metaInfoAspect.BaseDirectory + @"\" + metaInfoAspect.GetAttachedAssociatedResourceData(x, "RelativePath");
-                    RecursiveAddFolders(path, metaInfoAspect.GetAttachedAssociatedResourceData(x, "FileFilter"));
+                    string path = metaInfoAspect.BaseDirectory + @"\" + metaInfoAspect.GetAttachedAssociatedResourceData(resource, "RelativePath");
+                    RecursiveAddFolders(path, metaInfoAspect.GetAttachedAssociatedResourceData(resource, "FileFilter"));
                 }
             }
 
